@@ -58,6 +58,9 @@ public class Playlist : MonoBehaviour
     {
         foreach (Transform x in GetComponent<ScrollRect>().content.transform)
         {
+            // Destroy waits for the end of the frame; hiding the row now keeps songs queued in the
+            // same frame from being taken for duplicates.
+            x.gameObject.SetActive(false);
             Destroy(x.gameObject);
         }
     }
