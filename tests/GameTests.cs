@@ -237,12 +237,11 @@ public class GameTests
             host.Send("click start");
             alice.Screen("scene cl_game_scene");
             bob.Screen("scene cl_game_scene");
-            Stopwatch countdown = Stopwatch.StartNew();
-            host.Screen("scene sv_game_scene", "song: one.wav");
-            // A press before the round starts sends nothing.
+            // The song counts down before it plays; a press before the round starts sends nothing.
+            host.Screen("scene sv_game_scene", "song: one.wav", "gameTimer: 2");
+            Assert.Equal(0, host.Count("[audio] play"));
             alice.Send("key Space");
             host.WaitFor("[audio] play currentsong from 60");
-            Assert.InRange(countdown.Elapsed.TotalSeconds, 3, 10);
 
             // Round one: Alice's two presses send one buzz, and Bob is blocked after it.
             Thread.Sleep(1000);
