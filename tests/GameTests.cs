@@ -257,6 +257,7 @@ public class GameTests
 
             // Round two: both press at once; the fastest buzz listed wins; the host says wrong.
             host.WaitFor("[audio] play currentsong from 60", 2);
+            Thread.Sleep(1000);
             alice.Send("key Space");
             bob.Send("key Space");
             host.WaitFor("[audio] stop currentsong", 2);
@@ -307,6 +308,7 @@ public class GameTests
             host.Screen("1 / 1 players", "player: Alice");
             host.Send("click start");
             host.WaitFor("[audio] play currentsong from 60", 2);
+            Thread.Sleep(1000);
             alice.Send("key Space");
             Judge(host, "Alice", "right");
             host.Screen("scene sv_result_scene", "mainPlayers: Alice");
