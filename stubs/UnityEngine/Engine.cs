@@ -28,7 +28,7 @@ namespace UnityEngine
         static List<Routine> routines = new List<Routine>();
         static int frame;
         internal static readonly List<Transform> roots = new List<Transform>();
-        internal static readonly List<Object> destroyQueue = new List<Object>();
+        internal static readonly List<GameObject> destroyQueue = new List<GameObject>();
         internal static readonly List<AsyncOperation> loads = new List<AsyncOperation>();
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         internal static string sceneToLoad;
@@ -113,7 +113,7 @@ namespace UnityEngine
         {
             while (destroyQueue.Count > 0)
             {
-                Remove((GameObject)destroyQueue[0]);
+                Remove(destroyQueue[0]);
                 destroyQueue.RemoveAt(0);
             }
         }

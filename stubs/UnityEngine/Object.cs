@@ -26,11 +26,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Takes effect at the end of the frame.
+        /// Takes effect at the end of the frame; the scripts destroy whole objects only.
         /// </summary>
         public static void Destroy(Object obj)
         {
-            Engine.destroyQueue.Add(obj);
+            Engine.destroyQueue.Add((GameObject)obj);
         }
 
         public static void DontDestroyOnLoad(Object obj)
@@ -175,11 +175,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         /// <summary>
         /// Runs the routine at once to its first yield; it stops when this object is destroyed.

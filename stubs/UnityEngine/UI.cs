@@ -25,7 +25,7 @@ namespace UnityEngine
         }
     }
 
-    public class CanvasGroup : Behaviour
+    public class CanvasGroup : Component
     {
         public float alpha = 1;
         public bool blocksRaycasts = true;
