@@ -64,7 +64,7 @@ namespace UnityEngine
                 Guard(beforeFrame);
                 foreach (GameObject go in ActiveObjects())
                     foreach (Component component in go.components.ToArray())
-                        if (component.awoken && !component.destroyed && go.activeInHierarchy)
+                        if (component.awoken && go.activeInHierarchy)
                         {
                             if (!component.started)
                             {

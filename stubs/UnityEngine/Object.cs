@@ -103,7 +103,7 @@ namespace UnityEngine
         public T GetComponent<T>() where T : Object
         {
             foreach (Component component in components)
-                if (component is T && !component.destroyed)
+                if (component is T)
                     return (T)(Object)component;
             return null;
         }
@@ -161,7 +161,7 @@ namespace UnityEngine
             List<T> found = new List<T>();
             foreach (GameObject go in Engine.Tree(transform, true))
                 foreach (Component component in go.components)
-                    if (component is T && !component.destroyed)
+                    if (component is T)
                         found.Add((T)(Object)component);
             return found.ToArray();
         }
