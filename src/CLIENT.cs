@@ -71,8 +71,14 @@ public class Client : MonoBehaviour
 
     public IEnumerator WaitForGameStart()
     {
-        while (!changeScene)
+        while (!changeScene && !goToTitleScreen)
             yield return null;
+        // A failed handshake or time sync sends the player back to the title screen.
+        if (goToTitleScreen)
+        {
+            StartCoroutine(WaitForTitleScreen());
+            yield break;
+        }
         Black_Canvas.FadeIn();
         while (Black_Canvas.IsFading)
             yield return null;
@@ -114,8 +120,8 @@ public class Client : MonoBehaviour
     }
 
     /// <summary>
-    /// Each message is taken as everything available at once, so the protocol relies on each send
-    /// arriving separately.
+    /// Each message but the clock and the round trip is taken as everything available at once, so
+    /// the protocol relies on the other sends arriving separately.
     /// </summary>
     public void LobbyThread()
     {
@@ -129,7 +135,7 @@ public class Client : MonoBehaviour
             while (server.Available == 0){ }
 
             buffer = new byte[server.Available];
-            ns.Read(buffer, 0, server.Available);
+            ns.Read(buffer, 0, buffer.Length);
             message = System.Text.Encoding.UTF8.GetString(buffer);
 
             // The server must greet with ACCEPT before the nickname is sent.
@@ -137,6 +143,7 @@ public class Client : MonoBehaviour
             {
                 Debug.Log("Closing connection");
                 server.Close();
+                goToTitleScreen = true;
                 return;
             }
 
@@ -151,7 +158,7 @@ public class Client : MonoBehaviour
                 while (server.Available == 0){ }
 
                 buffer = new byte[server.Available];
-                ns.Read(buffer, 0, server.Available);
+                ns.Read(buffer, 0, buffer.Length);
                 message = System.Text.Encoding.UTF8.GetString(buffer);
                 
                 // Keep-alive pings are answered until SYNCTIME.
@@ -170,23 +177,24 @@ public class Client : MonoBehaviour
             Debug.Log("SYNCTIME");
             while (server.Available == 0) ;
             buffer = new byte[server.Available];
-            ns.Read(buffer, 0, server.Available);
+            ns.Read(buffer, 0, buffer.Length);
             // Handshake: receive A and reply B, so the server can measure the round trip.
             Debug.Log("A -> " + System.Text.Encoding.UTF8.GetString(buffer));
             buffer = System.Text.Encoding.UTF8.GetBytes("B");
             ns.Write(buffer, 0, buffer.Length);
 
             while (server.Available == 0) ;
-            buffer = new byte[server.Available];
-            ns.Read(buffer, 0, server.Available);
+            // The clock and the round trip are read by their sizes, as they may arrive together.
+            buffer = new byte[8];
+            ns.Read(buffer, 0, buffer.Length);
             Debug.Log("double bytes sent: " + buffer.Length);
             // The server clock arrives as a double and the round trip in milliseconds as an int.
             double timestamp = BitConverter.ToDouble(buffer, 0);
             Debug.Log("timestamp " + timestamp);
 
             while (server.Available == 0) ;
-            buffer = new byte[server.Available];
-            Debug.Log("ping read " + ns.Read(buffer, 0, server.Available));
+            buffer = new byte[4];
+            Debug.Log("ping read " + ns.Read(buffer, 0, buffer.Length));
             int ping = BitConverter.ToInt32(buffer, 0);
 
             Debug.Log(timestamp + " " + ping + " " + server.Available);
@@ -200,6 +208,7 @@ public class Client : MonoBehaviour
         } catch (Exception e)
         {
             Debug.Log(e);
+            goToTitleScreen = true;
         }
     }
 
@@ -212,7 +221,7 @@ public class Client : MonoBehaviour
             while (server.Available == 0){ }
 
             byte[] buffer = new byte[server.Available];
-            ns.Read(buffer, 0, server.Available);
+            ns.Read(buffer, 0, buffer.Length);
             string message = System.Text.Encoding.UTF8.GetString(buffer);
 
             Debug.Log(message);
@@ -246,7 +255,7 @@ public class Client : MonoBehaviour
                     if (server.Available == 0)
                         continue;
                     buffer = new byte[server.Available];
-                    ns.Read(buffer, 0, server.Available);
+                    ns.Read(buffer, 0, buffer.Length);
                     message = System.Text.Encoding.UTF8.GetString(buffer);
                     Debug.Log(message);
                     if (message.Equals("STARTROUND"))
@@ -266,7 +275,7 @@ public class Client : MonoBehaviour
                     if(server.Available > 0)
                     {
                         buffer = new byte[server.Available];
-                        ns.Read(buffer, 0, server.Available);
+                        ns.Read(buffer, 0, buffer.Length);
                         message = System.Text.Encoding.UTF8.GetString(buffer);
 
                         // BLOCK from the server ends this player's chance in the round.

@@ -65,7 +65,9 @@ public class FileBrowser : MonoBehaviour
 
     public void MoveUp()
     {
-        // GetParent returns null at a drive root.
+        // GetParent returns null at a drive root, where the listing stays.
+        if (Directory.GetParent(currentDirectory) == null)
+            return;
         currentDirectory = Directory.GetParent(currentDirectory).FullName;
         UpdateBrowser();
     }

@@ -15,8 +15,8 @@ public class Music : MonoBehaviour
         string filetype = new string(new char[] { file[file.Length - 3],
             file[file.Length - 2], file[file.Length - 1] });
 
-        // Only the first letter of the extension is compared with 'm', case sensitive.
-        if (file[file.Length - 3] == "mp3"[0])
+        // The extension is compared with "mp3", case sensitive.
+        if (filetype.Equals("mp3"))
         {
             Directory.CreateDirectory(Path.GetTempPath() + "\\MusicalDefense");
             Mp3ToWav(file, Path.GetTempPath() + "\\MusicalDefense\\currentsong.wav");

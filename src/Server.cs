@@ -75,7 +75,7 @@ public class Server : MonoBehaviour
 
                 while (client.Available == 0) {}
                 bytes = new byte[client.Available];
-                stream.Read(bytes, 0, client.Available);
+                stream.Read(bytes, 0, bytes.Length);
 
                 string data = Encoding.UTF8.GetString(bytes);
                 name = data;
@@ -98,13 +98,15 @@ public class Server : MonoBehaviour
                             if ((DateTime.Now - previousCheck).Seconds > 1f)
                             {
                                 Debug.Log("CONNECTION LOST: " + name);
-                                server.clients.Remove(this);
+                                lock (server.clients)
+                                    server.clients.Remove(this);
+                                client.Close();
                                 CanvasInterface.instance.mainPlayerList.RemovePlayer(name);
                                 return;
                             }
                         }
                         bytes = new byte[client.Available];
-                        stream.Read(bytes, 0, client.Available);
+                        stream.Read(bytes, 0, bytes.Length);
                         data = Encoding.UTF8.GetString(bytes);
                         if (data.Equals("CONOK"))
                         {
@@ -113,7 +115,9 @@ public class Server : MonoBehaviour
                         else
                         {
                             Debug.Log("CONNECTION LOST: " + name);
-                            server.clients.Remove(this);
+                            lock (server.clients)
+                                server.clients.Remove(this);
+                            client.Close();
                             CanvasInterface.instance.mainPlayerList.RemovePlayer(name);
                             return;
                         }
@@ -129,10 +133,10 @@ public class Server : MonoBehaviour
                 bytes = Encoding.UTF8.GetBytes("A");
                 stream.Write(bytes, 0, bytes.Length);
                 while (client.Available == 0) { }
-                stream.Read(bytes, 0, client.Available);
+                stream.Read(bytes, 0, bytes.Length);
                 Debug.Log("B -> " + Encoding.UTF8.GetString(bytes));
                 DateTime now = DateTime.Now;
-                int miliDelta = (now - previousCheck).Milliseconds;
+                int miliDelta = (int)(now - previousCheck).TotalMilliseconds;
 
                 stream.Write(BitConverter.GetBytes(Timestamp.Timer), 0, 8);       //sent timer [double]
                 Thread.Sleep(50);
@@ -143,10 +147,12 @@ public class Server : MonoBehaviour
                 Debug.Log("SYNC DONE");
                 ready = true;
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException || e is IOException
+                || e is SocketException)
             {
                 Debug.Log("CONNECTION LOST: " + name);
-                server.clients.Remove(this);
+                lock (server.clients)
+                    server.clients.Remove(this);
                 client.Close();
                 return;
             }
@@ -306,7 +312,8 @@ public class Server : MonoBehaviour
         answerMode = 9;
         while (currentSong<playlist.Count)
         {
-            results.Clear();
+            lock (results)
+                results.Clear();
 
             AudioClip song = Music.GetAudioClipFromFile(playlist[currentSong]);
             GameInterface.instance.song.text = new FileInfo(playlist[currentSong]).Name;
@@ -355,12 +362,13 @@ public class Server : MonoBehaviour
 
             Result? buffer = null;
             string resultString = string.Empty;
-            foreach (Result item in results)
-            {
-                resultString += "\n" + item.client.name + " --- " + ((int)((item.timeStamp - startingTime) * 1000) / 1000.0);
-                if (buffer == null || item.timeStamp < buffer.Value.timeStamp)
-                    buffer = item;
-            }
+            lock (results)
+                foreach (Result item in results)
+                {
+                    resultString += "\n" + item.client.name + " --- " + ((int)((item.timeStamp - startingTime) * 1000) / 1000.0);
+                    if (buffer == null || item.timeStamp < buffer.Value.timeStamp)
+                        buffer = item;
+                }
 
             GameInterface.instance.results.text = resultString;
             if (buffer != null)
@@ -427,13 +435,13 @@ public class Server : MonoBehaviour
 
             ++currentSong;
         }
-        endGame = true;
         List<PointTuple> points = new List<PointTuple>();
         foreach (ClientName client in clients)
         {
             PointTuple point = new PointTuple() { name = client.name, points = client.points};
             points.Add(point);
         }
+        endGame = true;
         points.Sort(ComparePoints);
         Bunker.AddObject("POINTS", points);
 
@@ -460,14 +468,15 @@ public class Server : MonoBehaviour
         while (!start)
         {
             start = true;
-            foreach (ClientName client in clients)
-            {
-                if (!client.ready)
+            lock (clients)
+                foreach (ClientName client in clients)
                 {
-                    start = false;
-                    break;
+                    if (!client.ready)
+                    {
+                        start = false;
+                        break;
+                    }
                 }
-            }
         }
 
         Debug.Log("STARTGAME");
@@ -516,7 +525,7 @@ public class Server : MonoBehaviour
                             if (client.client.Available>0)
                             {
                                 bytes = new byte[client.client.Available];
-                                client.client.GetStream().Read(bytes, 0, client.client.Available);
+                                client.client.GetStream().Read(bytes, 0, bytes.Length);
                             }
                         }
 
@@ -549,16 +558,17 @@ public class Server : MonoBehaviour
                     case 1:
                         foreach (ClientName client in clients)
                         {
-                            if (client.client.Available > 0)
+                            if (client.client.Available >= 8)
                             {
-                                bytes = new byte[client.client.Available];
-                                client.client.GetStream().Read(bytes, 0, client.client.Available);
+                                bytes = new byte[8];
+                                client.client.GetStream().Read(bytes, 0, bytes.Length);
 
                                 double timeStamp = BitConverter.ToDouble(bytes, 0);
                                 Debug.Log("RESULT: " + client.name + " " + timeStamp);
 
                                 Result result = new Result() { client = client, timeStamp = timeStamp };
-                                results.Add(result);
+                                lock (results)
+                                    results.Add(result);
 
                                 if (clientsCanAnswer)
                                 {
@@ -618,13 +628,18 @@ public class Server : MonoBehaviour
             Debug.Log("Start listening");
             while (flag)
             {
-                while (!tcpserver.Pending())
+                while (!tcpserver.Pending() && !gameStarts)
                 {}
+
+                // A game started before the lobby filled takes no more players.
+                if (gameStarts)
+                    break;
 
                 TcpClient client = tcpserver.AcceptTcpClient();
 
                 Debug.Log("Client connected");
-                clients.Add(new ClientName(client, string.Empty, this));
+                lock (clients)
+                    clients.Add(new ClientName(client, string.Empty, this));
 
                 if (clients.Count == maxClients)
                 {

@@ -7,6 +7,7 @@ public class TitleScreen : MonoBehaviour
 {
     public string targetScene;
     private AsyncOperation loadingScene;
+    private bool leaving;
 
     void Start()
     {
@@ -15,9 +16,10 @@ public class TitleScreen : MonoBehaviour
 
     void Update()
     {
-        // Return works once; a load in flight blocks repeats.
-        if (loadingScene == null && Input.GetKeyUp(KeyCode.Return))
+        // Return works once; a fade or a load in flight blocks repeats.
+        if (loadingScene == null && !leaving && Input.GetKeyUp(KeyCode.Return))
         {
+            leaving = true;
             StartCoroutine(WaitCoroutine());
         }
     }

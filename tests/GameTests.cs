@@ -1,6 +1,9 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -170,6 +173,7 @@ public class GameTests
         using (GameProcess alice = GameProcess.Player())
         using (GameProcess bob = GameProcess.Player())
         using (GameProcess carol = GameProcess.Player())
+        using (GameProcess dave = GameProcess.Player())
         {
             CreateGame(host, 2, "a.wav");
             host.Screen("mainLocalIp: " + HostIp, "scndLocalIp: " + HostIp, "0 / 2 players");
@@ -182,6 +186,11 @@ public class GameTests
             Assert.DoesNotContain("Carol", host.Show());
             bob.Dispose();
             Assert.DoesNotContain("Bob", host.Screen("1 / 2 players", "player: Alice"));
+            // Started before the lobby fills, the game takes no more players.
+            host.Send("click start");
+            host.Screen("scene sv_game_scene");
+            Join(dave, "Dave");
+            dave.WaitFor("Connection refused");
         }
     }
 
@@ -208,18 +217,36 @@ public class GameTests
             lonely.WaitFor("Connection refused");
             lonely.Screen("scene cl_lobby_scene", "ip: " + HostIp);
         }
+        // A server that greets otherwise sends the player back to the title screen.
+        TcpListener other = new TcpListener(IPAddress.Parse(HostIp), 55555);
+        other.Start();
+        using (GameProcess turnedAway = GameProcess.Player())
+        {
+            Join(turnedAway, "TurnedAway");
+            using (TcpClient peer = other.AcceptTcpClient())
+            {
+                peer.GetStream().Write(Encoding.UTF8.GetBytes("BUSY"), 0, 4);
+                turnedAway.Screen("scene cl_title_scene");
+            }
+        }
+        other.Stop();
         using (GameProcess host = GameProcess.Host())
         using (GameProcess alice = GameProcess.Player())
+        using (GameProcess bob = GameProcess.Player())
         {
-            CreateGame(host, 1, "a.wav");
+            CreateGame(host, 2, "a.wav");
             Join(alice, "Alice");
-            host.Screen("player: Alice");
+            Join(bob, "Bob");
+            host.Screen("player: Alice", "player: Bob");
             // A keep-alive goes out every two seconds and waits two seconds for its answer.
-            host.WaitFor("CONCHECK", 3);
+            host.WaitFor("CONCHECK", 5);
             Assert.DoesNotContain("CONNECTION LOST", host.Log);
-            host.Screen("1 / 1 players", "player: Alice");
+            host.Screen("2 / 2 players", "player: Alice", "player: Bob");
+            // A player that quits as the game starts is dropped, and the game starts without it.
+            bob.Dispose();
             host.Send("click start");
             alice.WaitFor("SYNC DONE");
+            alice.Screen("scene cl_game_scene");
         }
     }
 
