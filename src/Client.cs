@@ -189,17 +189,17 @@ public class Client : MonoBehaviour
             ns.Read(buffer, 0, buffer.Length);
             Debug.Log("double bytes sent: " + buffer.Length);
             // The server clock arrives as a double and the round trip in milliseconds as an int.
-            double timestamp = BitConverter.ToDouble(buffer, 0);
-            Debug.Log("timestamp " + timestamp);
+            double serverTime = BitConverter.ToDouble(buffer, 0);
+            Debug.Log("timestamp " + serverTime);
 
             while (server.Available == 0) ;
             buffer = new byte[4];
             Debug.Log("ping read " + ns.Read(buffer, 0, buffer.Length));
             int ping = BitConverter.ToInt32(buffer, 0);
 
-            Debug.Log(timestamp + " " + ping + " " + server.Available);
-            // Adds half the round trip. Example: ping 40 gives timestamp + 0.02.
-            Timestamp.Timer = timestamp + ping / 2000d;
+            Debug.Log(serverTime + " " + ping + " " + server.Available);
+            // Adds half the round trip. Example: ping 40 gives serverTime + 0.02.
+            Timestamp.Timer = serverTime + ping / 2000d;
 
             Debug.Log("SYNC DONE");
 

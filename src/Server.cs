@@ -360,21 +360,21 @@ public class Server : MonoBehaviour
                 }
             }
 
-            Result? buffer = null;
+            Result? fastest = null;
             string resultString = string.Empty;
             lock (results)
                 foreach (Result item in results)
                 {
                     resultString += "\n" + item.client.name + " --- " + ((int)((item.timeStamp - startingTime) * 1000) / 1000.0);
-                    if (buffer == null || item.timeStamp < buffer.Value.timeStamp)
-                        buffer = item;
+                    if (fastest == null || item.timeStamp < fastest.Value.timeStamp)
+                        fastest = item;
                 }
 
             GameInterface.instance.results.text = resultString;
-            if (buffer != null)
+            if (fastest != null)
             {
-                GameInterface.instance.winner.text = buffer.Value.client.name;
-                GameInterface.instance.gameLabel.GetComponentInChildren<Text>().text = buffer.Value.client.name;
+                GameInterface.instance.winner.text = fastest.Value.client.name;
+                GameInterface.instance.gameLabel.GetComponentInChildren<Text>().text = fastest.Value.client.name;
 
                 while (GameInterface.instance.gameLabel.alpha < 1)
                 {
@@ -390,7 +390,7 @@ public class Server : MonoBehaviour
 
                 if (answerMode==1)
                 {
-                    buffer.Value.client.points += playFor - (int)(buffer.Value.timeStamp - startingTime) + 1;
+                    fastest.Value.client.points += playFor - (int)(fastest.Value.timeStamp - startingTime) + 1;
                     GameAudio.PlayRight();
                 }
                 else
@@ -604,7 +604,7 @@ public class Server : MonoBehaviour
 
     private void LobbyThread()
     {
-        bool flag = false;
+        bool listening = false;
 
         while (!gameStarts)
         {
@@ -624,9 +624,9 @@ public class Server : MonoBehaviour
                 Debug.Log(exc);
             }
 
-            flag = true;
+            listening = true;
             Debug.Log("Start listening");
-            while (flag)
+            while (listening)
             {
                 while (!tcpserver.Pending() && !gameStarts)
                 {}
@@ -643,7 +643,7 @@ public class Server : MonoBehaviour
 
                 if (clients.Count == maxClients)
                 {
-                    flag = false;
+                    listening = false;
                     tcpserver.Stop();
                 }
             }
