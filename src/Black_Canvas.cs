@@ -73,8 +73,8 @@ public class Black_Canvas : MonoBehaviour
             yield return null;
         }
         // Only a fully black overlay blocks clicks; once faded out, input reaches the scene below.
-        instance.mainCanvas.blocksRaycasts = instance.alpha == 1f ? true : false;
-        instance.secondCanvas.blocksRaycasts = instance.alpha == 1f ? true : false;
+        instance.mainCanvas.blocksRaycasts = instance.alpha == 1f;
+        instance.secondCanvas.blocksRaycasts = instance.alpha == 1f;
         instance.isFading = false;
     }
 }

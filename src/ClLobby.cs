@@ -30,7 +30,7 @@ public class ClLobby : MonoBehaviour
             // on the bounds, so the equality test flips direction.
             panel.alpha = Mathf.Max(0.2f, Mathf.Min(
                 panel.alpha + direction * Time.deltaTime, 1f));
-            if ((panel.alpha == 0.2f || panel.alpha == 1f))
+            if (panel.alpha == 0.2f || panel.alpha == 1f)
                 direction = -direction;
             yield return null;
         }
