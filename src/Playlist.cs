@@ -34,7 +34,7 @@ public class Playlist : MonoBehaviour
         string filename;
         DateTime now = DateTime.Now;
         // Named by the minute, so two exports in the same minute overwrite each other. Example:
-        // 2_3 at 14:05 on the day gives "_2_3-14_5"-style names without zero padding.
+        // 3 February 2026 at 14:05 gives 2026_2_3-14_5.pls, without zero padding.
         filename = now.Year + "_" + now.Month + "_" + now.Day + "-"
             + now.Hour + "_" + now.Minute + ".pls";
         // Saved as one path per line in persistentDataPath, the folder PlaylistBrowser scans.

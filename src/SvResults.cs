@@ -12,7 +12,7 @@ public class SvResults : MonoBehaviour
     public Text secondPoints;
 
     /// <summary>
-    /// Expects POINTS to have been stored and holds at least one entry; it is removed on read.
+    /// Expects POINTS to have been stored with at least one entry; it is removed on read.
     /// </summary>
     private void Start()
     {
@@ -23,7 +23,7 @@ public class SvResults : MonoBehaviour
         List<Server.PointTuple> points = (List<Server.PointTuple>)Bunker
             .GetObjectAndRemove("POINTS");
 
-        // Walks the list from the end, so the last element is listed first; it is probably sorted
+        // Walks the list from the end, so the last element is listed first; the server sorts it
         // ascending, so the top scorer comes first.
         for(int i = points.Count - 1; i > 0; i--)
         {
